@@ -47,10 +47,18 @@ namespace OpenNETCF.Windows.Forms
         /// <summary>
         /// Resets all user settings
         /// </summary>
-		public void Reset()
+		public override void Reset()
 		{
 			// Clears the selected path and rebuilds the tree from the root.
 			m_dialog.Reset();
+		}
+
+		/// <summary>
+		/// Shows the inner form for CommonDialog.ShowDialog; true when it was accepted.
+		/// </summary>
+		protected override bool RunDialog(System.IntPtr hwndOwner)
+		{
+			return m_dialog.ShowDialog() == DialogResult.OK;
 		}
 
         /// <summary>

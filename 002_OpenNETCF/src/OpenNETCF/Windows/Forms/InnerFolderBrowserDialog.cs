@@ -229,7 +229,7 @@ namespace OpenNETCF.Windows.Forms
             string s;
             // The root's FullPath is "", which maps to the file system root "\".
             if (tn.FullPath == "")
-                s = @"\";
+                s = Path.DirectorySeparatorChar.ToString();
             else
                 s = tn.FullPath;
             // Cleared first so that re-reading a folder does not duplicate its children.
@@ -238,7 +238,7 @@ namespace OpenNETCF.Windows.Forms
             {
                 TreeNode tn2 = new TreeNode();
                 // Keeps only the last path segment, e.g. "\Storage Card" becomes "Storage Card".
-                tn2.Text = di.Substring(di.LastIndexOf(@"\") + 1, di.Length - di.LastIndexOf(@"\") - 1);
+                tn2.Text = Path.GetFileName(di);
                 DirectoryInfo dio = new DirectoryInfo(di);
                 // Folders carrying the Temporary attribute get the card icon.
                 if ((dio.Attributes & FileAttributes.Temporary) == FileAttributes.Temporary)
