@@ -729,8 +729,12 @@ namespace Pocket_e_Sword_Importer
 			txtBookStatus.Visible = false;
 			txtChapterStatus.Visible = false;
 			btnImport.Text = "Import";
+			running = false;
 			bibleConnection = null;
 			commentaryConnection = null;
+			dictionaryConnection = null;
+			BibleComments = "";
+			dictionaryHasStrongs = false;
 			MessageBox.Show("Import of " + BibleAbbreviation + " Complete");
 		}
 
