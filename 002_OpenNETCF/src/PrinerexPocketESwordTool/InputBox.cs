@@ -38,21 +38,21 @@ namespace PrinerexPocketESwordTool
 			// 
 			this.btnOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btnOK.Location = new System.Drawing.Point(160, 64);
-			this.btnOK.Size = new System.Drawing.Size(72, 20);
+			this.btnOK.Size = new System.Drawing.Size(72, 24);
 			this.btnOK.Text = "OK";
 			// 
 			// btnCancel
 			// 
 			this.btnCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.btnCancel.Location = new System.Drawing.Point(8, 64);
-			this.btnCancel.Size = new System.Drawing.Size(72, 20);
+			this.btnCancel.Size = new System.Drawing.Size(72, 24);
 			this.btnCancel.Text = "Cancel";
 			// 
 			// InputBox
 			// 
 			this.AcceptButton = this.btnOK;
 			this.CancelButton = this.btnCancel;
-			this.ClientSize = new System.Drawing.Size(240, 92);
+			this.ClientSize = new System.Drawing.Size(240, 96);
 			this.ControlBox = false;
 			this.Controls.Add(this.btnCancel);
 			this.Controls.Add(this.btnOK);
