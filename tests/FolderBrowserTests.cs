@@ -36,11 +36,6 @@ public class FolderBrowserTests : System.IDisposable
 		return node;
 	}
 
-	static bool IsBrowser(Form form)
-	{
-		return form.GetType().Name == "InnerFolderBrowserDialog";
-	}
-
 	[Fact]
 	public void OpenXmlPutsTheChosenFileIntoTheXmlBox()
 	{
@@ -95,7 +90,7 @@ public class FolderBrowserTests : System.IDisposable
 				Ui.Field<TextBox>(dialog, "txtResponse").Text = answer;
 				dialog.DialogResult = DialogResult.OK;
 			}
-			else if (IsBrowser(dialog))
+			else if (dialog.GetType().Name == "InnerFolderBrowserDialog")
 			{
 				// Mono keeps the last DialogResult: None tells whether New Folder closed the dialog.
 				dialog.DialogResult = DialogResult.None;
