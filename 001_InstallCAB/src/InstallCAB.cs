@@ -27,12 +27,18 @@ namespace InstallCAB
             appManagerIniFile = "\"" + Context.Parameters["dest"] + "BPeST Installer.ini" + "\"";
             RegistryKey rk = Registry.LocalMachine;
             RegistryKey runAs = rk.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\App Paths\CEAPPMGR.EXE");
-            // The key's default (unnamed) value holds the manager's full executable path.
-            string exePath = runAs.GetValue("").ToString();
-            pProcess.StartInfo.FileName = @exePath;
-            pProcess.StartInfo.Arguments = appManagerIniFile;
-            pProcess.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
-            pProcess.Start();
+            // Without the application manager there is nothing to hand the INI file to.
+            if (runAs != null)
+            {
+                // The key's default (unnamed) value holds the manager's full executable path.
+                string exePath = runAs.GetValue("").ToString();
+                runAs.Close();
+                pProcess.StartInfo.FileName = @exePath;
+                pProcess.StartInfo.Arguments = appManagerIniFile;
+                pProcess.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
+                pProcess.Start();
+                pProcess.Dispose();
+            }
             base.OnAfterInstall(savedState);
         }
     }
