@@ -61,6 +61,14 @@ public class ImportTests
 	}
 
 	[Fact]
+	public void BrokenXmlIsReportedBeforeAnyDetails()
+	{
+		// The device's folder where a failed import's SQL is written.
+		Directory.CreateDirectory(@"\Program files");
+		Assert.Single(Ui.Import(form, folder, "<Bible><v b='1' c='1' v='1'>broken</Bible>"));
+	}
+
+	[Fact]
 	public void MissingXmlFileWritesNothing()
 	{
 		Ui.Field<TextBox>(form, "txtXmlFile").Text = Ui.Device(folder) + "\\none.xml";

@@ -38,7 +38,7 @@ namespace Pocket_e_Sword_Importer
 		private string DetailsType = "";
 		private string newFile;
 		private SqlCeConnection bibleConnection = null;
-		private string commandString;
+		private string commandString = "";
 		private bool tryUpdatingCommentary = false; //If commentaries aren't new, use updates instead of inserts
 		private bool tryUpdatingDictionary = false; //If dictionaries aren't new, use updates instead of inserts
 		private SqlCeConnection dictionaryConnection = null;
