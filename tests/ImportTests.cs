@@ -28,11 +28,11 @@ public class ImportTests
 	public void CommentaryInsertsThenUpdatesAnExistingFile()
 	{
 		Ui.Import(form, folder, "<Commentary><Details Type='Commentary' Abbreviation='TCM' Description='Cmt'>notes</Details>" +
-			"<c b='1' c='1' v='1'>first</c><c b='1' c='1' v='2' ve='3'>range</c></Commentary>");
+			"<c b='1' c='1' v='1'>first</c><c b='1' c='1' v='2' ve='3'>range</c><c b='1' c='1' v='4'>single</c></Commentary>");
 		Assert.Equal(new[] { "Import of TCM Complete" }, Ui.Import(form, folder,
 			"<Commentary><Details Type='Commentary' Abbreviation='TCM' Description='Cmt'>notes</Details>" +
 			"<c b='1' c='1' v='1'>changed</c><c b='1' c='2' v='1'>new</c></Commentary>"));
-		Assert.Equal(new[] { "1|1|1|1|changed", "1|1|2|3|range", "1|2|1|1|new" },
+		Assert.Equal(new[] { "1|1|1|1|changed", "1|1|2|3|range", "1|1|4|4|single", "1|2|1|1|new" },
 			Ui.Rows(Out("TCM.cmt"), "select * from Commentary order by Chapter, StartVerse"));
 		Assert.Equal(new[] { "TCM|Cmt|notes" }, Ui.Rows(Out("TCM.cmt"), "select Abbreviation, Description, Comments from Details"));
 	}

@@ -474,6 +474,7 @@ namespace Pocket_e_Sword_Importer
 
 								case "C"://Commentary
 									scripture = "";
+									verseEnd = 0;
 									tag = "C";
 									//Columns: Book, Chapter, StartVerse, EndVerse, Comments
 									if (textReader.HasAttributes)
