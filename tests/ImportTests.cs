@@ -18,9 +18,9 @@ public class ImportTests
 	{
 		Assert.Equal(new[] { "Import of KJT Complete" }, Ui.Import(form, folder,
 			"<Bible><Details Type='Bible' Abbreviation='KJT' Description='Test Bible' Strongs='1' OT='1' NT='0' Font='Arial'>Some comments</Details>" +
-			"<v b='1' c='1' v='1'>In the beginning</v><v b='1' c='1' v='2'>the earth's</v><v b='67' c='1' v='2'>Tobit</v></Bible>"));
+			"<v b='1' c='1' v='1'>In the beginning</v><v b='1' c='1' v='2'>the earth's</v><v b='67' c='1' v='1'>Tobit</v></Bible>"));
 		Assert.Equal(new[] { "KJT|Test Bible|Some comments|1|1|1|0|Arial" }, Ui.Rows(Out("KJT.bbl"), "select * from Details"));
-		Assert.Equal(new[] { "1|1|1|In the beginning", "1|1|2|the earth's", "67|1|2|Tobit" },
+		Assert.Equal(new[] { "1|1|1|In the beginning", "1|1|2|the earth's", "67|1|1|Tobit" },
 			Ui.Rows(Out("KJT.bbl"), "select * from Bible where Scripture <> '' or Book = 1 order by Book, Verse"));
 	}
 

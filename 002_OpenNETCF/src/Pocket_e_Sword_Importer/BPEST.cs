@@ -585,7 +585,7 @@ namespace Pocket_e_Sword_Importer
 										bibleCommand.Connection = bibleConnection;
 										commands = 0;
 									}
-									if(chapter == 1 && verse == 1)
+									if(chapter == 1 && verse == 1 && book <= 66)
 									{
 										commandString = "update bible set scripture = '" + scripture + "' where Book = " + book.ToString() + " and Chapter = 1 and Verse = 1";
 									}
