@@ -306,7 +306,7 @@ namespace Pocket_e_Sword_Importer
 		/// </summary>
 		private void writeBibleDetails()
 		{
-			if(BibleComments != "") { commandString += " Comments = '" + BibleComments + "', "; }
+			if(BibleComments != "" && commandString.IndexOf("Comments = '") == -1) { commandString += " Comments = '" + BibleComments + "', "; }
 
 			//Update/Create the new database
 			if (DetailsType.ToUpper() == "BIBLE" && bibleConnection == null)
