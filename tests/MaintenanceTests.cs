@@ -53,6 +53,9 @@ public class MaintenanceTests
 		Open(sdf);
 		Assert.Equal(new[] { "Compress Successful for " + sdf }, Ui.Answering(() => Ui.Click(form, "button2_Click")));
 		Assert.Equal(new[] { "one", "last" }, Ui.Rows(commentary, "select Comments from Commentary"));
+
+		string missing = Open(Path.Combine(folder, "none.sdf"));
+		Assert.NotEqual("Compress Successful for " + missing, Assert.Single(Ui.Answering(() => Ui.Click(form, "button2_Click"))));
 	}
 
 	[Fact]

@@ -839,7 +839,7 @@ namespace Pocket_e_Sword_Importer
 						if (txtXmlFile.Text.IndexOf(".cmt") > -1)
 						{
 							int i = 0;
-							for (i=1; i<66; i++)
+							for (i=1; i<=66; i++)
 							{
 								daCommand.CommandText = "Delete from Commentary where startverse <> 1 and book = " + i.ToString();
 								daCommand.ExecuteNonQuery();
@@ -873,14 +873,11 @@ namespace Pocket_e_Sword_Importer
 					en.Compact("data source = \"" + txtXmlFile.Text.Substring(0, txtXmlFile.Text.IndexOf(".")) + ".sdf\";password=\"DB_PASSWORD\"");
 				}
 
+				MessageBox.Show("Compress Successful for " + txtXmlFile.Text);
 			}
 			catch(SqlCeException sce)
 			{
 				MessageBox.Show(sce.Message);
-			}
-			finally
-			{
-				MessageBox.Show("Compress Successful for " + txtXmlFile.Text);
 			}
 		}
 
