@@ -804,13 +804,19 @@ namespace Pocket_e_Sword_Importer
 
 			SqlCeDataReader rdr = selectCmd.ExecuteReader(CommandBehavior.CloseConnection);
 			StreamWriter sw = new StreamWriter(txtXmlFile.Text + ".txt");
-			while (rdr.Read())
+			try
 			{
-				Application.DoEvents();
-				sw.WriteLine(rdr.GetString(0));
+				while (rdr.Read())
+				{
+					Application.DoEvents();
+					sw.WriteLine(rdr.GetString(0));
+				}
 			}
-			rdr.Close(); 
-			sw.Close();
+			finally
+			{
+				rdr.Close(); 
+				sw.Close();
+			}
 		}
 
 		private void button2_Click(object sender, System.EventArgs e)
@@ -883,6 +889,7 @@ namespace Pocket_e_Sword_Importer
 
 		private void btnSQL_Click(object sender, System.EventArgs e)
 		{
+			SqlCeConnection pocketConnection = null;
 			try
 			{
 				//Open or create the connection
@@ -891,7 +898,7 @@ namespace Pocket_e_Sword_Importer
 					SqlCeEngine en = new SqlCeEngine("data source = \"" + txtXmlFile.Text + "\";password=\"" + eSwordPW + "\"");
 					en.CreateDatabase();
 				}
-				SqlCeConnection pocketConnection = new SqlCeConnection(@"data source=""" + txtXmlFile.Text + @""";password=""" + eSwordPW + @"""");
+				pocketConnection = new SqlCeConnection(@"data source=""" + txtXmlFile.Text + @""";password=""" + eSwordPW + @"""");
 				pocketConnection.Open();
 				SqlCeCommand theCommand = new SqlCeCommand(textBox1.Text, pocketConnection);
 				MessageBox.Show("Rows Effected: " + theCommand.ExecuteNonQuery().ToString());
@@ -900,6 +907,7 @@ namespace Pocket_e_Sword_Importer
 			catch(SqlCeException sce)
 			{
 				MessageBox.Show(sce.Message);
+				if (pocketConnection != null) { pocketConnection.Close(); }
 			}
 		}
 
