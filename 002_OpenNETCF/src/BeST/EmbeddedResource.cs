@@ -119,6 +119,10 @@ namespace BeST
             catch (Exception ex)
             {
                 // Covers a null stream from GetResourceStream and a failing File.Create.
+                if (oStreamResource != null)
+                {
+                    oStreamResource.Close();
+                }
                 return false;
             }
             return true;

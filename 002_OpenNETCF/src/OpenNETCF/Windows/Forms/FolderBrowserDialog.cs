@@ -120,11 +120,15 @@ namespace OpenNETCF.Windows.Forms
         }
 
         /// <summary>
-        /// Also hides the base member, so disposing through a base reference skips the inner form.
+        /// Disposes the inner form with the component, whichever reference disposes it.
         /// </summary>
-        new public void Dispose()
+        protected override void Dispose(bool disposing)
         {
-            m_dialog.Dispose();
+            if (disposing)
+            {
+                m_dialog.Dispose();
+            }
+            base.Dispose(disposing);
         }
 	 
 
