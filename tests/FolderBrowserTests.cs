@@ -60,7 +60,7 @@ public class FolderBrowserTests : System.IDisposable
 		TextBox destination = Ui.Field<TextBox>(form, "txtDestFolder");
 		Directory.CreateDirectory(Path.Combine(folder, "out"));
 		destination.Text = Ui.Device(folder) + "\\out";
-		Ui.Answering(() => Ui.Click(form, "menuItem4_Click"), browser =>
+		Ui.Answering(() => Ui.Click(form, "menuSelectDest_Click"), browser =>
 		{
 			Assert.Equal(destination.Text, Ui.Field<TreeView>(browser, "tvFolders").SelectedNode.FullPath);
 			Choose(browser, folder);
@@ -70,7 +70,7 @@ public class FolderBrowserTests : System.IDisposable
 
 		// A path that doesn't exist leaves the tree where it was.
 		destination.Text = Ui.Device(folder) + "\\missing";
-		Ui.Answering(() => Ui.Click(form, "menuItem4_Click"), browser =>
+		Ui.Answering(() => Ui.Click(form, "menuSelectDest_Click"), browser =>
 		{
 			Assert.Equal(Ui.Device(folder), Ui.Field<TreeView>(browser, "tvFolders").SelectedNode.FullPath);
 			Ui.Click(browser, "btnCancel_Click");
@@ -104,15 +104,15 @@ public class FolderBrowserTests : System.IDisposable
 
 		destination.Text = Ui.Device(folder);
 		answer = "made";
-		Assert.Equal(new[] { "Dest Folder", "Create Folder" }, Ui.Answering(() => Ui.Click(form, "menuItem4_Click"), newFolder));
+		Assert.Equal(new[] { "Dest Folder", "Create Folder" }, Ui.Answering(() => Ui.Click(form, "menuSelectDest_Click"), newFolder));
 		Assert.Equal(Ui.Device(folder) + "\\made", destination.Text);
 		Assert.True(Directory.Exists(Path.Combine(folder, "made")));
 
 		destination.Text = Ui.Device(folder);
 		answer = "";
-		Ui.Answering(() => Ui.Click(form, "menuItem4_Click"), newFolder);
+		Ui.Answering(() => Ui.Click(form, "menuSelectDest_Click"), newFolder);
 		answer = new string('x', 300);
-		Assert.Contains("Error creating folder", Ui.Answering(() => Ui.Click(form, "menuItem4_Click"), newFolder));
+		Assert.Contains("Error creating folder", Ui.Answering(() => Ui.Click(form, "menuSelectDest_Click"), newFolder));
 		Assert.Equal(new[] { Path.Combine(folder, "made") }, Directory.GetDirectories(folder));
 		Assert.Equal(Ui.Device(folder), destination.Text);
 	}

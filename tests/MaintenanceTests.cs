@@ -30,13 +30,13 @@ public class MaintenanceTests
 	public void Dump2txtWritesEachScriptureOrComment()
 	{
 		string bible = Imported("<Bible><Details Type='Bible' Abbreviation='BB'></Details><v b='1' c='1' v='1'>In the beginning</v></Bible>", "BB.bbl");
-		Ui.Click(form, "button1_Click");
+		Ui.Click(form, "btnDump_Click");
 		string[] lines = File.ReadAllLines(bible + ".txt");
 		Assert.Equal(66, lines.Length);
 		Assert.Equal("In the beginning", lines[0]);
 
 		string commentary = Imported(Commentary, "CM.cmt");
-		Ui.Click(form, "button1_Click");
+		Ui.Click(form, "btnDump_Click");
 		Assert.Equal(new[] { "one", "two", "last" }, File.ReadAllLines(commentary + ".txt"));
 	}
 
@@ -45,23 +45,23 @@ public class MaintenanceTests
 	{
 		string commentary = Imported(Commentary, "CM.cmt");
 		Assert.Equal(new[] { "Truncate the database?", "Compress Successful for " + commentary },
-			Ui.Answering(() => Ui.Click(form, "button2_Click"), box => box.DialogResult = DialogResult.Yes));
+			Ui.Answering(() => Ui.Click(form, "btnCompress_Click"), box => box.DialogResult = DialogResult.Yes));
 		string sdf = Path.Combine(folder, "out", "CM.sdf");
 		Assert.Equal(new[] { "one", "last" }, Ui.Rows(sdf, "select Comments from Commentary"));
 
 		File.Delete(commentary);
 		Open(sdf);
-		Assert.Equal(new[] { "Compress Successful for " + sdf }, Ui.Answering(() => Ui.Click(form, "button2_Click")));
+		Assert.Equal(new[] { "Compress Successful for " + sdf }, Ui.Answering(() => Ui.Click(form, "btnCompress_Click")));
 		Assert.Equal(new[] { "one", "last" }, Ui.Rows(commentary, "select Comments from Commentary"));
 
 		string missing = Open(Path.Combine(folder, "none.sdf"));
-		Assert.NotEqual("Compress Successful for " + missing, Assert.Single(Ui.Answering(() => Ui.Click(form, "button2_Click"))));
+		Assert.NotEqual("Compress Successful for " + missing, Assert.Single(Ui.Answering(() => Ui.Click(form, "btnCompress_Click"))));
 	}
 
 	[Fact]
 	public void ExecuteSqlCreatesTheDatabaseAndCountsRows()
 	{
-		TextBox sql = Ui.Field<TextBox>(form, "textBox1");
+		TextBox sql = Ui.Field<TextBox>(form, "txtSQL");
 		string database = Open(Path.Combine(folder, "new.sdf"));
 		sql.Text = "create table T (a int)";
 		Ui.Answering(() => Ui.Click(form, "btnSQL_Click"));

@@ -36,7 +36,7 @@ public class ProgramTests
 	public void AboutShowsTheBuildDateAsVersion()
 	{
 		DateTime built = File.GetLastWriteTime(typeof(BPEST).Assembly.Location);
-		string about = Ui.Answering(() => Ui.Click(new BPEST(), "menuItem5_Click")).Single();
+		string about = Ui.Answering(() => Ui.Click(new BPEST(), "menuAbout_Click")).Single();
 		Assert.EndsWith("\nVersion: " + built.Year + "." + built.Month + "." + built.Day, about);
 	}
 }

@@ -17,23 +17,23 @@ namespace Pocket_e_Sword_Importer
 		private System.Windows.Forms.TextBox txtXmlFile;
 		private System.Windows.Forms.TextBox txtBookStatus;
 		private System.Windows.Forms.TextBox txtChapterStatus;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem menuFile;
 		private System.Windows.Forms.MenuItem menuSelectFile;
 		private System.Windows.Forms.MenuItem menuExit;
 		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.Label label1;
-		private System.Windows.Forms.Button button1;
-		private System.Windows.Forms.Button button2;
-		private System.Windows.Forms.TextBox textBox1;
+		private System.Windows.Forms.Label lblXmlFile;
+		private System.Windows.Forms.Button btnDump;
+		private System.Windows.Forms.Button btnCompress;
+		private System.Windows.Forms.TextBox txtSQL;
 		private System.Windows.Forms.Button btnSQL;
-		private System.Windows.Forms.Label label2;
+		private System.Windows.Forms.Label lblDestFolder;
 		private System.Windows.Forms.TextBox txtDestFolder;
-		private System.Windows.Forms.MenuItem menuItem4;
+		private System.Windows.Forms.MenuItem menuSelectDest;
 
 		private bool ForceRTL = false;
 		private bool quitNow = false;
 		private bool running = false;
-		private System.Windows.Forms.MenuItem menuItem5;
+		private System.Windows.Forms.MenuItem menuAbout;
 
 		private string DetailsType = "";
 		private string newFile;
@@ -69,52 +69,52 @@ namespace Pocket_e_Sword_Importer
 		{
 			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BPEST));
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.menuFile = new System.Windows.Forms.MenuItem();
 			this.menuSelectFile = new System.Windows.Forms.MenuItem();
-			this.menuItem4 = new System.Windows.Forms.MenuItem();
-			this.menuItem5 = new System.Windows.Forms.MenuItem();
+			this.menuSelectDest = new System.Windows.Forms.MenuItem();
+			this.menuAbout = new System.Windows.Forms.MenuItem();
 			this.menuExit = new System.Windows.Forms.MenuItem();
 			this.ImportDlg = new System.Windows.Forms.OpenFileDialog();
 			this.txtXmlFile = new System.Windows.Forms.TextBox();
 			this.btnImport = new System.Windows.Forms.Button();
 			this.txtBookStatus = new System.Windows.Forms.TextBox();
 			this.txtChapterStatus = new System.Windows.Forms.TextBox();
-			this.label1 = new System.Windows.Forms.Label();
-			this.button1 = new System.Windows.Forms.Button();
-			this.button2 = new System.Windows.Forms.Button();
-			this.textBox1 = new System.Windows.Forms.TextBox();
+			this.lblXmlFile = new System.Windows.Forms.Label();
+			this.btnDump = new System.Windows.Forms.Button();
+			this.btnCompress = new System.Windows.Forms.Button();
+			this.txtSQL = new System.Windows.Forms.TextBox();
 			this.btnSQL = new System.Windows.Forms.Button();
 			this.txtDestFolder = new System.Windows.Forms.TextBox();
-			this.label2 = new System.Windows.Forms.Label();
+			this.lblDestFolder = new System.Windows.Forms.Label();
 			this.lblVerseNumber = new System.Windows.Forms.Label();
 			// 
 			// mainMenu1
 			// 
-			this.mainMenu1.MenuItems.Add(this.menuItem1);
+			this.mainMenu1.MenuItems.Add(this.menuFile);
 			// 
-			// menuItem1
+			// menuFile
 			// 
-			this.menuItem1.MenuItems.Add(this.menuSelectFile);
-			this.menuItem1.MenuItems.Add(this.menuItem4);
-			this.menuItem1.MenuItems.Add(this.menuItem5);
-			this.menuItem1.MenuItems.Add(this.menuExit);
-			this.menuItem1.Text = "File";
-			this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
+			this.menuFile.MenuItems.Add(this.menuSelectFile);
+			this.menuFile.MenuItems.Add(this.menuSelectDest);
+			this.menuFile.MenuItems.Add(this.menuAbout);
+			this.menuFile.MenuItems.Add(this.menuExit);
+			this.menuFile.Text = "File";
+			this.menuFile.Click += new System.EventHandler(this.menuFile_Click);
 			// 
 			// menuSelectFile
 			// 
 			this.menuSelectFile.Text = "Open XML";
 			this.menuSelectFile.Click += new System.EventHandler(this.menuSelectFile_Click);
 			// 
-			// menuItem4
+			// menuSelectDest
 			// 
-			this.menuItem4.Text = "Select Destination Folder";
-			this.menuItem4.Click += new System.EventHandler(this.menuItem4_Click);
+			this.menuSelectDest.Text = "Select Destination Folder";
+			this.menuSelectDest.Click += new System.EventHandler(this.menuSelectDest_Click);
 			// 
-			// menuItem5
+			// menuAbout
 			// 
-			this.menuItem5.Text = "About BPeST";
-			this.menuItem5.Click += new System.EventHandler(this.menuItem5_Click);
+			this.menuAbout.Text = "About BPeST";
+			this.menuAbout.Click += new System.EventHandler(this.menuAbout_Click);
 			// 
 			// menuExit
 			// 
@@ -151,34 +151,34 @@ namespace Pocket_e_Sword_Importer
 			this.txtChapterStatus.Size = new System.Drawing.Size(160, 21);
 			this.txtChapterStatus.Visible = false;
 			// 
-			// label1
+			// lblXmlFile
 			// 
-			this.label1.Location = new System.Drawing.Point(8, 0);
-			this.label1.Size = new System.Drawing.Size(100, 16);
-			this.label1.Text = "XML File to Load";
+			this.lblXmlFile.Location = new System.Drawing.Point(8, 0);
+			this.lblXmlFile.Size = new System.Drawing.Size(100, 16);
+			this.lblXmlFile.Text = "XML File to Load";
 			// 
-			// button1
+			// btnDump
 			// 
-			this.button1.Location = new System.Drawing.Point(96, 189);
-			this.button1.Size = new System.Drawing.Size(72, 20);
-			this.button1.Text = "dump2txt";
-			this.button1.Visible = false;
-			this.button1.Click += new System.EventHandler(this.button1_Click);
+			this.btnDump.Location = new System.Drawing.Point(96, 189);
+			this.btnDump.Size = new System.Drawing.Size(72, 20);
+			this.btnDump.Text = "dump2txt";
+			this.btnDump.Visible = false;
+			this.btnDump.Click += new System.EventHandler(this.btnDump_Click);
 			// 
-			// button2
+			// btnCompress
 			// 
-			this.button2.Location = new System.Drawing.Point(16, 189);
-			this.button2.Size = new System.Drawing.Size(72, 20);
-			this.button2.Text = "compress";
-			this.button2.Visible = false;
-			this.button2.Click += new System.EventHandler(this.button2_Click);
+			this.btnCompress.Location = new System.Drawing.Point(16, 189);
+			this.btnCompress.Size = new System.Drawing.Size(72, 20);
+			this.btnCompress.Text = "compress";
+			this.btnCompress.Visible = false;
+			this.btnCompress.Click += new System.EventHandler(this.btnCompress_Click);
 			// 
-			// textBox1
+			// txtSQL
 			// 
-			this.textBox1.Location = new System.Drawing.Point(104, 165);
-			this.textBox1.Size = new System.Drawing.Size(128, 21);
-			this.textBox1.Text = "create table Bible (Book int, Chapter int, Verse int, Scripture";
-			this.textBox1.Visible = false;
+			this.txtSQL.Location = new System.Drawing.Point(104, 165);
+			this.txtSQL.Size = new System.Drawing.Size(128, 21);
+			this.txtSQL.Text = "create table Bible (Book int, Chapter int, Verse int, Scripture";
+			this.txtSQL.Visible = false;
 			// 
 			// btnSQL
 			// 
@@ -194,11 +194,11 @@ namespace Pocket_e_Sword_Importer
 			this.txtDestFolder.Size = new System.Drawing.Size(224, 21);
 			this.txtDestFolder.Text = "\\Program Files\\Pocket e-Sword";
 			// 
-			// label2
+			// lblDestFolder
 			// 
-			this.label2.Location = new System.Drawing.Point(8, 48);
-			this.label2.Size = new System.Drawing.Size(88, 16);
-			this.label2.Text = "Save File(s) To:";
+			this.lblDestFolder.Location = new System.Drawing.Point(8, 48);
+			this.lblDestFolder.Size = new System.Drawing.Size(88, 16);
+			this.lblDestFolder.Text = "Save File(s) To:";
 			// 
 			// lblVerseNumber
 			// 
@@ -209,13 +209,13 @@ namespace Pocket_e_Sword_Importer
 			// 
 			this.ClientSize = new System.Drawing.Size(240, 268);
 			this.Controls.Add(this.lblVerseNumber);
-			this.Controls.Add(this.label2);
+			this.Controls.Add(this.lblDestFolder);
 			this.Controls.Add(this.txtDestFolder);
 			this.Controls.Add(this.btnSQL);
-			this.Controls.Add(this.textBox1);
-			this.Controls.Add(this.button2);
-			this.Controls.Add(this.button1);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.txtSQL);
+			this.Controls.Add(this.btnCompress);
+			this.Controls.Add(this.btnDump);
+			this.Controls.Add(this.lblXmlFile);
 			this.Controls.Add(this.txtChapterStatus);
 			this.Controls.Add(this.txtBookStatus);
 			this.Controls.Add(this.btnImport);
@@ -777,7 +777,7 @@ namespace Pocket_e_Sword_Importer
 			}
 		}
 
-		private void button1_Click(object sender, System.EventArgs e)
+		private void btnDump_Click(object sender, System.EventArgs e)
 		{
 			//Prepare the command 
 			SqlCeConnection pocketConnection = null;
@@ -819,7 +819,7 @@ namespace Pocket_e_Sword_Importer
 			}
 		}
 
-		private void button2_Click(object sender, System.EventArgs e)
+		private void btnCompress_Click(object sender, System.EventArgs e)
 		{
 			try
 			{
@@ -900,7 +900,7 @@ namespace Pocket_e_Sword_Importer
 				}
 				pocketConnection = new SqlCeConnection(@"data source=""" + txtXmlFile.Text + @""";password=""" + eSwordPW + @"""");
 				pocketConnection.Open();
-				SqlCeCommand theCommand = new SqlCeCommand(textBox1.Text, pocketConnection);
+				SqlCeCommand theCommand = new SqlCeCommand(txtSQL.Text, pocketConnection);
 				MessageBox.Show("Rows Effected: " + theCommand.ExecuteNonQuery().ToString());
 				pocketConnection.Close();
 			}
@@ -911,12 +911,12 @@ namespace Pocket_e_Sword_Importer
 			}
 		}
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void menuFile_Click(object sender, System.EventArgs e)
 		{
 			
 		}
 
-		private void menuItem4_Click(object sender, System.EventArgs e)
+		private void menuSelectDest_Click(object sender, System.EventArgs e)
 		{
 			myDlg.Text = "Dest Folder";
 			myDlg.ShowFiles = false;
@@ -929,7 +929,7 @@ namespace Pocket_e_Sword_Importer
 			}
 		}
 
-		private void menuItem5_Click(object sender, System.EventArgs e)
+		private void menuAbout_Click(object sender, System.EventArgs e)
 		{
 			DateTime x = Convert.ToDateTime(EmbeddedResource.ReadEmbeddedFile("compileDate.txt"), new System.Globalization.CultureInfo("en-US"));
 			MessageBox.Show("Tom's Pocket e-Sword Tool" +

@@ -17,7 +17,7 @@ namespace OpenNETCF.Windows.Forms
     {
         private System.Windows.Forms.ImageList ilIcons;
         private System.Windows.Forms.TreeView tvFolders;
-        private System.Windows.Forms.MenuItem menuItem1;
+        private System.Windows.Forms.MenuItem menuNewFolder;
         private System.Windows.Forms.ListView lvFiles;
         private string m_selectedpath;
         private System.Windows.Forms.Button btnSelect;
@@ -31,7 +31,7 @@ namespace OpenNETCF.Windows.Forms
         {
             this.tvFolders = new System.Windows.Forms.TreeView();
             this.ilIcons = new System.Windows.Forms.ImageList();
-            this.menuItem1 = new System.Windows.Forms.MenuItem();
+            this.menuNewFolder = new System.Windows.Forms.MenuItem();
             this.lvFiles = new System.Windows.Forms.ListView();
             this.btnSelect = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
@@ -53,10 +53,10 @@ namespace OpenNETCF.Windows.Forms
             // 
             this.ilIcons.ImageSize = new System.Drawing.Size(16, 16);
             // 
-            // menuItem1
+            // menuNewFolder
             // 
-            this.menuItem1.Enabled = false;
-            this.menuItem1.Text = "New Folder";
+            this.menuNewFolder.Enabled = false;
+            this.menuNewFolder.Text = "New Folder";
             // 
             // lvFiles
             // 
