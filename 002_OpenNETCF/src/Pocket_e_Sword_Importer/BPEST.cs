@@ -233,36 +233,34 @@ namespace Pocket_e_Sword_Importer
 
 		private SqlCeConnection newCommentary(string bibleFile)
 		{
-			string sqlStr = "";
-			sqlStr = bibleFile.Replace(".bbl",".cmt");
-			if (!File.Exists(sqlStr))
+			string commentaryFile = bibleFile.Replace(".bbl",".cmt");
+			if (!File.Exists(commentaryFile))
 			{
 				//Copy Template
-				EmbeddedResource.WriteBinaryAssembly("commentary.cmt", sqlStr);
+				EmbeddedResource.WriteBinaryAssembly("commentary.cmt", commentaryFile);
 			}
 			else
 			{
 				tryUpdatingCommentary = true;
 			}
-			SqlCeConnection pocketConnection = new SqlCeConnection(@"data source=""" + sqlStr + @""";password=""" + eSwordPW + @"""");
+			SqlCeConnection pocketConnection = new SqlCeConnection(@"data source=""" + commentaryFile + @""";password=""" + eSwordPW + @"""");
 			pocketConnection.Open();
 			return pocketConnection;
 		}
 
 		private SqlCeConnection newDictionary(string bibleFile)
 		{
-			string sqlStr = "";
-			sqlStr = bibleFile.Replace(".bbl",".dct");
-			if (!File.Exists(sqlStr))
+			string dictionaryFile = bibleFile.Replace(".bbl",".dct");
+			if (!File.Exists(dictionaryFile))
 			{
 				//Copy Template
-				EmbeddedResource.WriteBinaryAssembly("dictionaryTemplate.dct", sqlStr);
+				EmbeddedResource.WriteBinaryAssembly("dictionaryTemplate.dct", dictionaryFile);
 			}
 			else
 			{
 				tryUpdatingDictionary = true;
 			}
-			SqlCeConnection pocketConnection = new SqlCeConnection(@"data source=""" + sqlStr + @""";password=""" + eSwordPW + @"""");
+			SqlCeConnection pocketConnection = new SqlCeConnection(@"data source=""" + dictionaryFile + @""";password=""" + eSwordPW + @"""");
 			pocketConnection.Open();
 			return pocketConnection;
 		}
@@ -931,12 +929,12 @@ namespace Pocket_e_Sword_Importer
 
 		private void menuAbout_Click(object sender, System.EventArgs e)
 		{
-			DateTime x = Convert.ToDateTime(EmbeddedResource.ReadEmbeddedFile("compileDate.txt"), new System.Globalization.CultureInfo("en-US"));
+			DateTime compileDate = Convert.ToDateTime(EmbeddedResource.ReadEmbeddedFile("compileDate.txt"), new System.Globalization.CultureInfo("en-US"));
 			MessageBox.Show("Tom's Pocket e-Sword Tool" +
 				"\nThis tool takes bibles, commentaries and dictionaries formatted in " +
 				"\na specific .xml format and imports them into files" +
 				"\nused by Pocket e-Sword (www.e-sword.net)" +
-				"\nVersion: " + x.Year + "." + x.Month + "." + x.Day
+				"\nVersion: " + compileDate.Year + "." + compileDate.Month + "." + compileDate.Day
 				, "About BPeST");
 		}
 	}

@@ -329,10 +329,10 @@ namespace OpenNETCF.Windows.Forms
             lvFiles.Items.Clear();
             lvFiles.BeginUpdate();
             // Several patterns can be separated by ';', e.g. "*.txt;*.doc" runs GetFiles twice.
-            string filtArray = m_filter[m_filterindex * 2 - 1];
-            foreach (string filt in filtArray.Split(';'))
+            string patterns = m_filter[m_filterindex * 2 - 1];
+            foreach (string pattern in patterns.Split(';'))
             {
-                foreach (string s in Directory.GetFiles(thePath, filt))
+                foreach (string s in Directory.GetFiles(thePath, pattern))
                 {
                     FileInfo fi = new FileInfo(s);
                     // Hidden files are never listed.
