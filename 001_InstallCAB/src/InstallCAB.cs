@@ -33,7 +33,7 @@ namespace InstallCAB
                 // The key's default (unnamed) value holds the manager's full executable path.
                 string exePath = runAs.GetValue("").ToString();
                 runAs.Close();
-                pProcess.StartInfo.FileName = @exePath;
+                pProcess.StartInfo.FileName = exePath;
                 pProcess.StartInfo.Arguments = appManagerIniFile;
                 pProcess.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
                 pProcess.Start();

@@ -393,9 +393,8 @@ namespace Pocket_e_Sword_Importer
 					if (quitNow) { break; }
 
 					// Read your node based on this.
-					XmlNodeType nType = textReader.NodeType;
 					// if node type is an element
-					switch (nType)
+					switch (textReader.NodeType)
 					{
 						case XmlNodeType.Element: // The node is an element
 							switch(textReader.Name.ToUpper())
@@ -712,7 +711,7 @@ namespace Pocket_e_Sword_Importer
 			{
 				MessageBox.Show(ex.Message);
 				StreamWriter sqlceWriter  = new StreamWriter(File.Create(@"\Program files\out.txt"), System.Text.Encoding.Unicode);
-				sqlceWriter.Write(commandString.ToString());
+				sqlceWriter.Write(commandString);
 				sqlceWriter.Close();
 				return;
 			}
@@ -720,7 +719,7 @@ namespace Pocket_e_Sword_Importer
 			{
 				MessageBox.Show(ex.Message);
 				StreamWriter eWriter  = new StreamWriter(File.Create(@"\Program files\out.txt"), System.Text.Encoding.Unicode);
-				eWriter.Write(commandString.ToString());
+				eWriter.Write(commandString);
 				eWriter.Close();
 				return;
 			}
@@ -842,8 +841,7 @@ namespace Pocket_e_Sword_Importer
 						daCommand.Connection = daConnection;
 						if (txtXmlFile.Text.IndexOf(".cmt") > -1)
 						{
-							int i = 0;
-							for (i=1; i<=66; i++)
+							for (int i=1; i<=66; i++)
 							{
 								daCommand.CommandText = "Delete from Commentary where startverse <> 1 and book = " + i.ToString();
 								daCommand.ExecuteNonQuery();
@@ -854,8 +852,7 @@ namespace Pocket_e_Sword_Importer
 						}
 						else
 						{
-							int i = 0;
-							for (i=1; i<=66; i++)
+							for (int i=1; i<=66; i++)
 							{
 								daCommand.CommandText = "Delete from Bible where verse <> 1 and book = " + i.ToString();
 								daCommand.ExecuteNonQuery();

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
@@ -313,10 +312,7 @@ namespace OpenNETCF.Windows.Forms
             set 
             {
                 m_filterstring = value;
-                ArrayList list = new ArrayList();
-                foreach (string s in m_filterstring.Split('|'))
-                    list.Add(s);
-                m_filter = (string[])list.ToArray(typeof(string));
+                m_filter = m_filterstring.Split('|');
             }
         }
 
@@ -392,11 +388,10 @@ namespace OpenNETCF.Windows.Forms
                 {
                     // Under the root this gives "" + "\" + name, e.g. "\New Folder".
                     string strPath = tvFolders.SelectedNode.FullPath + "\\" + strFolder;
-                    TreeNode tn = new TreeNode(strFolder);
                     if (!System.IO.Directory.Exists(strPath))
                     {
                         System.IO.Directory.CreateDirectory(strPath);
-                        tn = tvFolders.SelectedNode.Nodes.Add(strFolder);
+                        TreeNode tn = tvFolders.SelectedNode.Nodes.Add(strFolder);
                         tvFolders.SelectedNode = tn;
                     }
                     else
